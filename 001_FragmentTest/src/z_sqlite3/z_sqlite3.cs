@@ -140,7 +140,7 @@ namespace z_sqlite3
         }
     }
 
-    public class sqlite3 : IDisposable
+    public class sqlite3 : raw, IDisposable
     {
         private IntPtr _db;
         internal System.Text.UTF8Encoding _utf8;
