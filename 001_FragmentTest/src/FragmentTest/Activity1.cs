@@ -176,6 +176,7 @@ namespace FragmentTest
 			base.OnCreateOptionsMenu (menu);
 			
 			MenuInflater.Inflate (Resource.Menu.activity_1, menu);
+			menu.FindItem (Resource.Id.syncButton).SetVisible (bShowSyncOnActionBar);
 			if (this.IsSignedIn)
 			{
 				MenuInflater.Inflate (Resource.Menu.loggedIn_menu, menu);
@@ -477,6 +478,9 @@ namespace FragmentTest
 			// set this explicitly in case there is no saved instance state to trigger it
 			this.InvalidateOptionsMenu ();
 			
+			//If there isn't a last loaded db and table, load Welcome and don't bother with the stats table
+			SwitchToEmptyFragment ();
+		
 			// If we go to sleep while a table was in the stats view rather than the grid view, then this would be wrong, but that doesn't matter much yet since the View only shows a descriptive string right now and the Edit does nothing
 			ISharedPreferences prefs = GetSharedPreferences(string.Format ("{0}_{1}", zbase_xplat.zbase.account, PREFS), 0);
 			
@@ -486,9 +490,6 @@ namespace FragmentTest
 			{
 				lastOpenedTable = prefs.GetString(TABLE_KEY, null);
 			}
-		
-			//If there isn't a last loaded db and table, load Welcome and don't bother with the stats table
-			SwitchToEmptyFragment ();
 		}
 		
 		public void ResetTitle()
@@ -563,6 +564,8 @@ namespace FragmentTest
 
 			if (item.ItemId == Resource.Id.syncButton)
 				SyncDB(string.Empty);
+			else if (item.ItemId == Resource.Id.preferencesButton)
+				StartActivity(typeof(Preferences));
 
 			return base.OnOptionsItemSelected (item);
 		}

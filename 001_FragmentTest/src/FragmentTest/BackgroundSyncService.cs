@@ -125,6 +125,12 @@ namespace FragmentTest
 			}
 			else
 			{
+				var syncPrefs = PreferenceManager.GetDefaultSharedPreferences(this);
+				zbase.sync_server = syncPrefs.GetString("pref_sync_default_server", null);
+				zbase.sync_authenticate = syncPrefs.GetBoolean("pref_sync_default_authenticate", false);
+				zbase.sync_scheme = syncPrefs.GetString("pref_sync_default_scheme", null);
+				zbase.sync_user = syncPrefs.GetString("pref_sync_default_user", null);
+				zbase.sync_pass = syncPrefs.GetString("pref_sync_default_pass", null);
 				zbase.sync();
 			}
 

@@ -11,7 +11,7 @@ namespace FragmentTest {
 		{
 			base.OnCreate(bundle);
 
-			AddPreferencesFromResource (Resource.Layout.Preferences);
+			AddPreferencesFromResource (Resource.Xml.Preferences);
 		}
 
 		protected override void OnResume ()

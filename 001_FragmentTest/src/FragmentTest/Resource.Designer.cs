@@ -15,6 +15,9 @@ namespace FragmentTest {
 		
 		public partial class Animation {
 			
+			// aapt resource value: 0x7f040002
+			public const int clockwise_rotation = 2130968578;
+			
 			// aapt resource value: 0x7f040000
 			public const int slide_from_right = 2130968576;
 			
@@ -67,11 +70,20 @@ namespace FragmentTest {
 			// aapt resource value: 0x7f070005
 			public const int header_resizing = 2131165189;
 			
+			// aapt resource value: 0x7f070008
+			public const int highlight_color = 2131165192;
+			
 			// aapt resource value: 0x7f070002
 			public const int listitem_normal = 2131165186;
 			
 			// aapt resource value: 0x7f070000
 			public const int listitem_selected = 2131165184;
+			
+			// aapt resource value: 0x7f070009
+			public const int primary_dark_material_dark_gray = 2131165193;
+			
+			// aapt resource value: 0x7f07000a
+			public const int selectTable = 2131165194;
 			
 			// aapt resource value: 0x7f070007
 			public const int separator = 2131165191;
@@ -81,6 +93,9 @@ namespace FragmentTest {
 			
 			// aapt resource value: 0x7f070003
 			public const int sync_message = 2131165187;
+			
+			// aapt resource value: 0x7f07000b
+			public const int tablegrid_divider = 2131165195;
 			
 			static Color() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -94,6 +109,12 @@ namespace FragmentTest {
 			
 			// aapt resource value: 0x7f020000
 			public const int action_search = 2130837504;
+			
+			// aapt resource value: 0x7f02000f
+			public const int cell_highlight = 2130837519;
+			
+			// aapt resource value: 0x7f020010
+			public const int cell_no_highlight = 2130837520;
 			
 			// aapt resource value: 0x7f020001
 			public const int content_discard = 2130837505;
@@ -119,11 +140,20 @@ namespace FragmentTest {
 			// aapt resource value: 0x7f020008
 			public const int ic_drawer = 2130837512;
 			
+			// aapt resource value: 0x7f020011
+			public const int ic_drawer_dark = 2130837521;
+			
+			// aapt resource value: 0x7f020012
+			public const int ic_launcher = 2130837522;
+			
 			// aapt resource value: 0x7f020009
 			public const int ic_stat_refresh_1 = 2130837513;
 			
 			// aapt resource value: 0x7f02000a
 			public const int Icon = 2130837514;
+			
+			// aapt resource value: 0x7f020013
+			public const int lv_cell_clicked = 2130837523;
 			
 			// aapt resource value: 0x7f02000b
 			public const int navigation_cancel = 2130837515;
@@ -136,6 +166,9 @@ namespace FragmentTest {
 			
 			// aapt resource value: 0x7f02000e
 			public const int tableGridSelector = 2130837518;
+			
+			// aapt resource value: 0x7f020014
+			public const int vertical_scroll_center_piece = 2130837524;
 			
 			static Drawable() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -150,11 +183,29 @@ namespace FragmentTest {
 			// aapt resource value: 0x7f0a0016
 			public const int accountBox = 2131361814;
 			
+			// aapt resource value: 0x7f0a0033
+			public const int accountRoot = 2131361843;
+			
 			// aapt resource value: 0x7f0a002f
 			public const int add_record = 2131361839;
 			
+			// aapt resource value: 0x7f0a0034
+			public const int authCheckBox = 2131361844;
+			
 			// aapt resource value: 0x7f0a001c
 			public const int authStuff = 2131361820;
+			
+			// aapt resource value: 0x7f0a0035
+			public const int btn_clear_filter = 2131361845;
+			
+			// aapt resource value: 0x7f0a0036
+			public const int btn_grid_choosephoto = 2131361846;
+			
+			// aapt resource value: 0x7f0a0037
+			public const int btn_grid_takephoto = 2131361847;
+			
+			// aapt resource value: 0x7f0a0038
+			public const int button_clear = 2131361848;
 			
 			// aapt resource value: 0x7f0a002b
 			public const int call = 2131361835;
@@ -168,11 +219,20 @@ namespace FragmentTest {
 			// aapt resource value: 0x7f0a0003
 			public const int clear_button = 2131361795;
 			
+			// aapt resource value: 0x7f0a0039
+			public const int column_header_resize_mode = 2131361849;
+			
 			// aapt resource value: 0x7f0a0027
 			public const int copy = 2131361831;
 			
 			// aapt resource value: 0x7f0a001a
 			public const int dbFileBox = 2131361818;
+			
+			// aapt resource value: 0x7f0a003a
+			public const int dbNameRoot = 2131361850;
+			
+			// aapt resource value: 0x7f0a003b
+			public const int delete_button = 2131361851;
 			
 			// aapt resource value: 0x7f0a0030
 			public const int delete_record = 2131361840;
@@ -186,8 +246,14 @@ namespace FragmentTest {
 			// aapt resource value: 0x7f0a0002
 			public const int editText1 = 2131361794;
 			
+			// aapt resource value: 0x7f0a003c
+			public const int editText_value = 2131361852;
+			
 			// aapt resource value: 0x7f0a0009
 			public const int emptyDetailsWeb = 2131361801;
+			
+			// aapt resource value: 0x7f0a003d
+			public const int et_filter = 2131361853;
 			
 			// aapt resource value: 0x7f0a0008
 			public const int expandable = 2131361800;
@@ -204,6 +270,9 @@ namespace FragmentTest {
 			// aapt resource value: 0x7f0a0001
 			public const int frameLayout1 = 2131361793;
 			
+			// aapt resource value: 0x7f0a003e
+			public const int gridFragment = 2131361854;
+			
 			// aapt resource value: 0x7f0a0023
 			public const int gridListHeaders = 2131361827;
 			
@@ -213,17 +282,38 @@ namespace FragmentTest {
 			// aapt resource value: 0x7f0a001f
 			public const int gridRow = 2131361823;
 			
+			// aapt resource value: 0x7f0a003f
+			public const int hyperlink_copy = 2131361855;
+			
+			// aapt resource value: 0x7f0a0040
+			public const int hyperlink_email = 2131361856;
+			
+			// aapt resource value: 0x7f0a0041
+			public const int hyperlink_open = 2131361857;
+			
+			// aapt resource value: 0x7f0a0042
+			public const int hyperlink_phone = 2131361858;
+			
+			// aapt resource value: 0x7f0a0043
+			public const int hyperlink_sms = 2131361859;
+			
 			// aapt resource value: 0x7f0a0006
 			public const int imageDeleteButton = 2131361798;
 			
 			// aapt resource value: 0x7f0a0005
 			public const int imageSyncButton = 2131361797;
 			
+			// aapt resource value: 0x7f0a0044
+			public const int insert_layout = 2131361860;
+			
 			// aapt resource value: 0x7f0a0010
 			public const int insertUI = 2131361808;
 			
 			// aapt resource value: 0x7f0a0025
 			public const int insert_new_row = 2131361829;
+			
+			// aapt resource value: 0x7f0a0045
+			public const int iv_edit_image = 2131361861;
 			
 			// aapt resource value: 0x7f0a0020
 			public const int leftSpacer = 2131361824;
@@ -240,14 +330,32 @@ namespace FragmentTest {
 			// aapt resource value: 0x7f0a000a
 			public const int listViewSavedFilter = 2131361802;
 			
+			// aapt resource value: 0x7f0a0046
+			public const int ll_TableGridViewContainer = 2131361862;
+			
+			// aapt resource value: 0x7f0a0047
+			public const int ll_TableGridViewHeaderContainer = 2131361863;
+			
+			// aapt resource value: 0x7f0a0048
+			public const int name_insert = 2131361864;
+			
+			// aapt resource value: 0x7f0a0049
+			public const int nicename = 2131361865;
+			
 			// aapt resource value: 0x7f0a002d
 			public const int open_in_browser = 2131361837;
+			
+			// aapt resource value: 0x7f0a004a
+			public const int passRoot = 2131361866;
 			
 			// aapt resource value: 0x7f0a0018
 			public const int passwordBox = 2131361816;
 			
 			// aapt resource value: 0x7f0a000d
 			public const int pickPhoto = 2131361805;
+			
+			// aapt resource value: 0x7f0a004f
+			public const int preferencesButton = 2131361871;
 			
 			// aapt resource value: 0x7f0a000e
 			public const int previewImageView = 2131361806;
@@ -257,6 +365,9 @@ namespace FragmentTest {
 			
 			// aapt resource value: 0x7f0a001d
 			public const int schemeBox = 2131361821;
+			
+			// aapt resource value: 0x7f0a004b
+			public const int schemeRoot = 2131361867;
 			
 			// aapt resource value: 0x7f0a000f
 			public const int scrollView1 = 2131361807;
@@ -273,11 +384,17 @@ namespace FragmentTest {
 			// aapt resource value: 0x7f0a0019
 			public const int sign_in_button = 2131361817;
 			
+			// aapt resource value: 0x7f0a004c
+			public const int sync_button = 2131361868;
+			
 			// aapt resource value: 0x7f0a0026
 			public const int sync_new = 2131361830;
 			
 			// aapt resource value: 0x7f0a0015
 			public const int sync_new_button = 2131361813;
+			
+			// aapt resource value: 0x7f0a004d
+			public const int syncButton = 2131361869;
 			
 			// aapt resource value: 0x7f0a0031
 			public const int table = 2131361841;
@@ -297,6 +414,9 @@ namespace FragmentTest {
 			// aapt resource value: 0x7f0a0017
 			public const int usernameBox = 2131361815;
 			
+			// aapt resource value: 0x7f0a004e
+			public const int userRoot = 2131361870;
+			
 			// aapt resource value: 0x7f0a0021
 			public const int visibleContent = 2131361825;
 			
@@ -309,6 +429,9 @@ namespace FragmentTest {
 		}
 		
 		public partial class Layout {
+			
+			// aapt resource value: 0x7f030010
+			public const int activity_1 = 2130903056;
 			
 			// aapt resource value: 0x7f030000
 			public const int Cell_Text = 2130903040;
@@ -325,14 +448,32 @@ namespace FragmentTest {
 			// aapt resource value: 0x7f030004
 			public const int Drawer_database_item = 2130903044;
 			
+			// aapt resource value: 0x7f030011
+			public const int drawer_list_db_row = 2130903057;
+			
+			// aapt resource value: 0x7f030012
+			public const int drawer_list_tbl_row = 2130903058;
+			
 			// aapt resource value: 0x7f030005
 			public const int EmptyDetails = 2130903045;
+			
+			// aapt resource value: 0x7f030013
+			public const int filter = 2130903059;
 			
 			// aapt resource value: 0x7f030006
 			public const int FilterPrompt = 2130903046;
 			
+			// aapt resource value: 0x7f030014
+			public const int grid_image_input = 2130903060;
+			
+			// aapt resource value: 0x7f030015
+			public const int gridview_row_template = 2130903061;
+			
 			// aapt resource value: 0x7f030007
 			public const int imageEditDialog = 2130903047;
+			
+			// aapt resource value: 0x7f030016
+			public const int insert = 2130903062;
 			
 			// aapt resource value: 0x7f030008
 			public const int InsertActivity = 2130903048;
@@ -342,6 +483,9 @@ namespace FragmentTest {
 			
 			// aapt resource value: 0x7f03000a
 			public const int SignInActivity = 2130903050;
+			
+			// aapt resource value: 0x7f030018
+			public const int sync_dialog = 2130903064;
 			
 			// aapt resource value: 0x7f03000b
 			public const int SyncDBFile = 2130903051;
@@ -354,6 +498,9 @@ namespace FragmentTest {
 			
 			// aapt resource value: 0x7f03000e
 			public const int TableGridView = 2130903054;
+			
+			// aapt resource value: 0x7f030019
+			public const int TableGridViewHorizontalLayout = 2130903065;
 			
 			// aapt resource value: 0x7f03000f
 			public const int TablesMenu = 2130903055;
@@ -368,11 +515,35 @@ namespace FragmentTest {
 		
 		public partial class Menu {
 			
+			// aapt resource value: 0x7f09000d
+			public const int activity_1 = 2131296269;
+			
+			// aapt resource value: 0x7f09000e
+			public const int column_header_actions = 2131296270;
+			
 			// aapt resource value: 0x7f090000
 			public const int DBFilesActions = 2131296256;
 			
+			// aapt resource value: 0x7f09000f
+			public const int hyperlink_email = 2131296271;
+			
+			// aapt resource value: 0x7f090010
+			public const int hyperlink_phone = 2131296272;
+			
+			// aapt resource value: 0x7f090011
+			public const int hyperlink_select = 2131296273;
+			
+			// aapt resource value: 0x7f090012
+			public const int Hyperlink_web = 2131296274;
+			
+			// aapt resource value: 0x7f090013
+			public const int insert_menu = 2131296275;
+			
 			// aapt resource value: 0x7f090001
 			public const int InsertMenu = 2131296257;
+			
+			// aapt resource value: 0x7f090014
+			public const int loggedIn_menu = 2131296276;
 			
 			// aapt resource value: 0x7f090002
 			public const int MainActions = 2131296258;
@@ -397,6 +568,9 @@ namespace FragmentTest {
 			
 			// aapt resource value: 0x7f090009
 			public const int popupMenu_Web = 2131296265;
+			
+			// aapt resource value: 0x7f090015
+			public const int table_grid_context = 2131296277;
 			
 			// aapt resource value: 0x7f09000a
 			public const int TableActions = 2131296266;
@@ -672,6 +846,15 @@ namespace FragmentTest {
 			// aapt resource value: 0x7f080061
 			public const int SyncInProgress = 2131230817;
 			
+			// aapt resource value: 0x7f080068
+			public const int SyncMessage = 2131230824;
+			
+			// aapt resource value: 0x7f080069
+			public const int SyncMessageDb = 2131230825;
+			
+			// aapt resource value: 0x7f08006a
+			public const int SyncMessageError = 2131230826;
+			
 			// aapt resource value: 0x7f08005d
 			public const int SyncNew = 2131230813;
 			
@@ -717,14 +900,92 @@ namespace FragmentTest {
 			// aapt resource value: 0x7f080048
 			public const int WifiOnly_summary = 2131230792;
 			
+			// aapt resource value: 0x7f08006b
+			public const int accountLabel = 2131230827;
+			
+			// aapt resource value: 0x7f08006c
+			public const int alert = 2131230828;
+			
+			// aapt resource value: 0x7f08006d
+			public const int cancel = 2131230829;
+			
+			// aapt resource value: 0x7f08006e
+			public const int column_not_editable_because_renamed = 2131230830;
+			
+			// aapt resource value: 0x7f08006f
+			public const int coming_soon = 2131230831;
+			
+			// aapt resource value: 0x7f080070
+			public const int dbFileLabel = 2131230832;
+			
+			// aapt resource value: 0x7f080071
+			public const int delete = 2131230833;
+			
+			// aapt resource value: 0x7f080072
+			public const int deleteSure = 2131230834;
+			
+			// aapt resource value: 0x7f080073
+			public const int delete_record_prompt = 2131230835;
+			
+			// aapt resource value: 0x7f080074
+			public const int downloadingOptionalTables = 2131230836;
+			
 			// aapt resource value: 0x7f08004e
 			public const int drawerClosed = 2131230798;
 			
 			// aapt resource value: 0x7f08004d
 			public const int drawerOpen = 2131230797;
 			
+			// aapt resource value: 0x7f080075
+			public const int drawer_close = 2131230837;
+			
+			// aapt resource value: 0x7f080076
+			public const int drawer_open = 2131230838;
+			
+			// aapt resource value: 0x7f080077
+			public const int drawer_title = 2131230839;
+			
+			// aapt resource value: 0x7f080078
+			public const int enter_new_value = 2131230840;
+			
+			// aapt resource value: 0x7f080079
+			public const int error_calculation_field_not_editable = 2131230841;
+			
+			// aapt resource value: 0x7f08007a
+			public const int instruct_double_tap = 2131230842;
+			
+			// aapt resource value: 0x7f08007b
+			public const int menu_item_filter = 2131230843;
+			
+			// aapt resource value: 0x7f08007c
+			public const int new_permission_column_not_editable = 2131230844;
+			
+			// aapt resource value: 0x7f08007d
+			public const int okButton = 2131230845;
+			
+			// aapt resource value: 0x7f08007e
+			public const int passLabel = 2131230846;
+			
+			// aapt resource value: 0x7f08007f
+			public const int save = 2131230847;
+			
+			// aapt resource value: 0x7f080080
+			public const int schemeLabel = 2131230848;
+			
 			// aapt resource value: 0x7f080019
 			public const int syncError = 2131230745;
+			
+			// aapt resource value: 0x7f080081
+			public const int update_column_with_name = 2131230849;
+			
+			// aapt resource value: 0x7f080082
+			public const int userLabel = 2131230850;
+			
+			// aapt resource value: 0x7f080083
+			public const int value = 2131230851;
+			
+			// aapt resource value: 0x7f080084
+			public const int yes = 2131230852;
 			
 			// aapt resource value: 0x7f080017
 			public const int zBaseSyncing = 2131230743;
