@@ -602,6 +602,7 @@ namespace Android.Widget
 		IListAdapter adapter;
 		bool changed;
 		int limit, checkedPosition = -1;
+		long checkedId;
 
 		public ListView(Context context) : base(context)
 		{
@@ -632,12 +633,13 @@ namespace Android.Widget
 
 		public IParcelable OnSaveInstanceState()
 		{
-			return new SavedState { Position = checkedPosition };
+			return new SavedState { Position = checkedPosition, ItemId = checkedId };
 		}
 
 		public void OnRestoreInstanceState(IParcelable state)
 		{
 			checkedPosition = ((SavedState)state).Position;
+			checkedId = ((SavedState)state).ItemId;
 		}
 
 		internal override ViewGroup.LayoutParams DefaultParams()
@@ -700,6 +702,7 @@ namespace Android.Widget
 			int pos = children.IndexOf(row);
 			if (ChoiceMode == ChoiceMode.Single) {
 				checkedPosition = pos;
+				checkedId = adapter.GetItemId(pos);
 				ApplyChecked();
 			}
 			RaiseItemClick(row, pos, adapter.GetItemId(pos));
@@ -725,6 +728,8 @@ namespace Android.Widget
 			public override void OnChanged()
 			{
 				Owner.changed = true;
+				if (Owner.checkedPosition >= 0 && Owner.adapter is BaseAdapter b && b.HasStableIds)
+					Owner.checkedPosition = Enumerable.Range(0, b.Count).FirstOrDefault(p => b.GetItemId(p) == Owner.checkedId, -1);
 				Device.Relayout();
 			}
 		}
@@ -732,6 +737,7 @@ namespace Android.Widget
 		sealed class SavedState : Java.Lang.Object, IParcelable
 		{
 			public int Position;
+			public long ItemId;
 
 			public int DescribeContents()
 			{

@@ -209,7 +209,6 @@ namespace FragmentTest
 			// inside must go through RunOnUiThread. The progress dialog is dismissed in the
 			// finally block, so it closes on success and on every caught exception.
 			System.Threading.Tasks.Task.Factory.StartNew (() => {
-				bool deleteNewDBFile = false;
 		
 				string LocalDbPathAndFileName = zbase_xplat.zbase.get_path_for(dbfile);
 				// Recorded before the sync starts, so a failed sync deletes the database file only
@@ -296,35 +295,28 @@ namespace FragmentTest
 					});
 		
 				} catch (z_sqlite3.sqlite3_exception e) {
+		            if(!bIsLocalDB)
+		            	zbase_xplat.zbase.delete_dbfile(dbfile);
 		            RunOnUiThread(() => {
 		                GridHelpers.AlertException(this, e);
 						zbase_xplat.zbase.notify_sync_error(e);
 		            });
-		            if(!bIsLocalDB)
-		            	deleteNewDBFile = true;
 				} catch (Lanvadex.LanvadexException ze) {
+		            if(!bIsLocalDB)
+		            	zbase_xplat.zbase.delete_dbfile(dbfile);
 		            RunOnUiThread(() => {
 		                GridHelpers.AlertException(this, ze);
 						zbase_xplat.zbase.notify_sync_error(ze);
 		            });
-		            if(!bIsLocalDB)
-		            	deleteNewDBFile = true;
 				} catch (Exception e) {
+		            if(!bIsLocalDB)
+		            	zbase_xplat.zbase.delete_dbfile(dbfile);
 		            RunOnUiThread(() => {
 		                GridHelpers.AlertException(this, e);
 						zbase_xplat.zbase.notify_sync_error(e);
 		            });
-		            if(!bIsLocalDB)
-		            	deleteNewDBFile = true;
 				} finally {
 					RunOnUiThread (() => { prog.Dismiss(); });
-				}
-				
-				// Deletion runs after the finally block, so the progress dialog is already queued
-				// to close. It applies only to a database the sync created.
-				if(deleteNewDBFile)
-				{
-					zbase_xplat.zbase.delete_dbfile(dbfile);
 				}
 
 				LoadDBFilesList();

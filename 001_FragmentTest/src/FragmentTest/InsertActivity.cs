@@ -245,9 +245,9 @@ namespace FragmentTest
 			{
 				if (coltype == "datetime")
 				{
-					// Stored datetimes carry milliseconds, so ".000" is appended before parsing.
+					// The picker writes milliseconds; text without them gets ".000" before parsing.
 					// If parsing fails the picker starts at the current time.
-					dt = zbase.parse_datetime (text + ".000");
+					dt = zbase.parse_datetime (text.Contains (".") ? text : text + ".000");
 				}
 				else
 				{

@@ -125,9 +125,14 @@ namespace zbase_xplat
             }
         }
 
+        /// <summary>
+        /// A sync running on another thread may hold the file; the connection waits for it.
+        /// </summary>
         public static sqlite3 open(string path)
         {
-            return sqlite3.open(path);
+            sqlite3 db = sqlite3.open(path);
+            db.busy_timeout(10000);
+            return db;
         }
 
         private static string quote(string name)
