@@ -191,24 +191,6 @@ namespace z_sqlite3
             {
                 return Convert.ChangeType(c.sqlite3_column_double(_stmt, index), t);
             }
-            if (t == typeof(object))
-            {
-                switch (c.sqlite3_column_type(_stmt, index))
-                {
-                    case c.SQLITE_INTEGER:
-                        return c.sqlite3_column_int64(_stmt, index);
-                    case c.SQLITE_FLOAT:
-                        return c.sqlite3_column_double(_stmt, index);
-                    case c.SQLITE_BLOB:
-                        return column_blob(index);
-                    default:
-                        return column_text(index);
-                }
-            }
-            if (t == typeof(bool))
-            {
-                return c.sqlite3_column_int64(_stmt, index) != 0;
-            }
             return Convert.ChangeType(c.sqlite3_column_int64(_stmt, index), t);
         }
 
