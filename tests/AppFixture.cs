@@ -24,7 +24,7 @@ namespace Tests
             NativeEnv.Set("LANVADEX_SERVER_ROOT", server);
             server_exec("auth", "CREATE TABLE users (user TEXT, password TEXT); INSERT INTO users VALUES ('admin', 'secret');");
             server_exec("shop", "CREATE TABLE items (id INTEGER PRIMARY KEY, name TEXT NOT NULL, price DECIMAL(10,2) DEFAULT 1.5, born DATE, seen DATETIME, at TIME, ok BIT, pic BLOB, site WEB, mail EMAIL, tel PHONE);"
-                + "INSERT INTO items (name, price, born, seen, at, ok, site, mail, tel) VALUES ('Apple', 2.5, '2020-01-02', '2020-01-02 03:04:05.000', '03:04:05.000', 1, 'example.org', 'a@b.c', '555');"
+                + "INSERT INTO items (name, price, born, seen, at, ok, site, mail, tel) VALUES ('Apple', 2.5, '2020-01-02', '2020-01-02 03:04:05.000', '03:04:05.000', 1, 'example.org/shop', 'a@b.c', '555');"
                 + "INSERT INTO items (name, price) VALUES ('Pear', 3);");
             device = new Device(Path.Combine(root, "appdata"));
             device.Launch();

@@ -244,13 +244,13 @@ namespace Tests
             device.LongPress("555");
             device.Tap("Send SMS");
             device.Scroll(-700);
-            device.LongPress("example.org");
+            device.LongPress("example.org/shop");
             Assert.Contains("\"Open in Browser\" #hyperlink_open", device.Screen());
             device.Tap("Open in Browser");
             Assert.Equal(new[] {
                 "android.intent.action.SEND type=message/rfc822 android.intent.extra.EMAIL=a@b.c",
                 "android.intent.action.DIAL tel:555", "android.intent.action.SENDTO smsto:555",
-                "android.intent.action.VIEW http://example.org",
+                "android.intent.action.VIEW http://example.org/shop",
             }, device.HandedOn);
         }
 

@@ -583,7 +583,8 @@ namespace Android.Host
 			foreach (var root in Roots()) {
 				View scope = root;
 				string link = null;
-				foreach (var part in selector.Split('/')) {
+				var parts = Walk(root).Any(v => v is TextView t && t.Text == selector) ? new[] { selector } : selector.Split('/');
+				foreach (var part in parts) {
 					var m = Regex.Match(part, "^(.*?)(?:#(\\d+))?$");
 					var name = m.Groups[1].Value;
 					if (scope != root && !(scope is ViewGroup))
