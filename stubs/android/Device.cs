@@ -583,7 +583,7 @@ namespace Android.Host
 			foreach (var root in Roots()) {
 				View scope = root;
 				string link = null;
-				var parts = Walk(root).Any(v => v is TextView t && t.Text == selector) ? new[] { selector } : selector.Split('/');
+				var parts = Walk(root).Any(v => Is(v, selector)) ? new[] { selector } : selector.Split('/');
 				foreach (var part in parts) {
 					var m = Regex.Match(part, "^(.*?)(?:#(\\d+))?$");
 					var name = m.Groups[1].Value;

@@ -400,6 +400,18 @@ namespace Android.Widget
 		public FrameLayout(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs)
 		{
 		}
+
+		internal void MeasureScrolling(int ws, int hs, int childWs, int childHs)
+		{
+			int w = 0, h = 0;
+			foreach (var c in Shown()) {
+				c.DoMeasure(ChildSpec(childWs, 0, c.LpWidth), ChildSpec(childHs, 0, c.LpHeight));
+				w = Math.Max(w, c.measuredWidth);
+				h = Math.Max(h, c.measuredHeight);
+			}
+			measuredWidth = Resolve(ws, w);
+			measuredHeight = Resolve(hs, h);
+		}
 	}
 
 	public class ScrollView : FrameLayout
@@ -410,14 +422,7 @@ namespace Android.Widget
 
 		internal override void DoMeasure(int ws, int hs)
 		{
-			int w = 0, h = 0;
-			foreach (var c in Shown()) {
-				c.DoMeasure(ChildSpec(ws, 0, c.LpWidth), c.LpHeight >= 0 ? c.LpHeight | Exactly : 0);
-				w = Math.Max(w, c.measuredWidth);
-				h = Math.Max(h, c.measuredHeight);
-			}
-			measuredWidth = Resolve(ws, w);
-			measuredHeight = Resolve(hs, h);
+			MeasureScrolling(ws, hs, ws, 0);
 		}
 	}
 
@@ -439,14 +444,7 @@ namespace Android.Widget
 
 		internal override void DoMeasure(int ws, int hs)
 		{
-			int w = 0, h = 0;
-			foreach (var c in Shown()) {
-				c.DoMeasure(c.LpWidth >= 0 ? c.LpWidth | Exactly : 0, ChildSpec(hs, 0, c.LpHeight));
-				w = Math.Max(w, c.measuredWidth);
-				h = Math.Max(h, c.measuredHeight);
-			}
-			measuredWidth = Resolve(ws, w);
-			measuredHeight = Resolve(hs, h);
+			MeasureScrolling(ws, hs, 0, hs);
 		}
 	}
 
