@@ -1,6 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Xunit;
+using zbase_xplat;
 
 namespace Tests
 {
@@ -20,6 +23,12 @@ namespace Tests
         {
             List<string> lines = device.Screen().Split('\n').Select(l => l.Trim()).ToList();
             return lines[lines.IndexOf("\"" + title + "\"") + 1];
+        }
+
+        private static int change_rows_listeners()
+        {
+            Delegate listeners = (Delegate)typeof(zbase).GetField("event_change_rows", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            return listeners == null ? 0 : listeners.GetInvocationList().Length;
         }
 
         private void choose_interval(string entry)
@@ -64,6 +73,10 @@ namespace Tests
             sync_new("shop");
             sync_new("stock");
             device.Tap("items");
+            int listeners = change_rows_listeners();
+            device.AppIcon();
+            device.Tap("items");
+            Assert.Equal(listeners, change_rows_listeners());
             server_exec("shop", "INSERT INTO items (name) VALUES ('Plum');");
 
             device.SendIntent(SyncAction);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using SkiaSharp;
@@ -74,6 +75,21 @@ namespace Tests
             Assert.Equal(new[] { "seen | at | ok", " |  | ", "2020-01-02 03:04:05 | 03:04:05 | ✔" }, grid());
             device.Scroll(5000);
             Assert.Equal(new[] { "mail | tel", " | ", "a@b.c | 555" }, grid());
+
+            server_exec("club", "CREATE TABLE fees (amount REAL); INSERT INTO fees VALUES (1234.5);");
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                device.AppIcon();
+                sync_new("club");
+                device.AppIcon();
+                device.Tap("fees");
+                Assert.Equal(new[] { "↑ amount", "1234.5" }, grid());
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = null;
+            }
         }
 
         [Fact]
@@ -227,6 +243,13 @@ namespace Tests
             Assert.Equal("Banana|4.57|2023-04-05 16:17:00.000|08:09:00.0000000|1",
                 local<string>("SELECT name || '|' || price || '|' || seen || '|' || at || '|' || (length(pic) > 0) FROM items WHERE id = 1"));
             Assert.Equal("Pear", local<string>("SELECT name FROM items WHERE id = 2"));
+
+            byte[] stored = local<byte[]>("SELECT pic FROM items WHERE id = 1");
+            File.WriteAllText(picture, "not a picture");
+            device.DoubleTap("ImageView#2");
+            device.Tap("Choose Photo");
+            device.Tap("button1");
+            Assert.Equal(stored, local<byte[]>("SELECT pic FROM items WHERE id = 1"));
         }
 
         [Fact]

@@ -50,6 +50,29 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void failed_blob_close_and_backup_init_throw_and_leave_no_handle()
+        {
+            using (sqlite3 db = sqlite3.open(":memory:"))
+            {
+                db.exec("CREATE TABLE k (b); INSERT INTO k VALUES (x'00');");
+                sqlite3_blob blob = db.blob_open("main", "k", "b", 1, 0);
+                Assert.Throws<sqlite3_exception>(() => blob.write(new byte[] { 1 }, 0));
+                Assert.Throws<sqlite3_exception>(() => blob.close());
+                blob.Dispose();
+
+                using (sqlite3 dest = sqlite3.open(":memory:"))
+                {
+                    dest.exec("CREATE TABLE d (a); INSERT INTO d VALUES (1);");
+                    sqlite3_stmt reading = dest.prepare_v2("SELECT a FROM d;");
+                    reading.step();
+                    sqlite3_exception e = Assert.Throws<sqlite3_exception>(() => db.backup_init("main", dest, "main"));
+                    Assert.Contains("destination database is in use", e.errmsg);
+                    reading.Dispose();
+                }
+            }
+        }
+
         public class row_of_t
         {
             public long i;

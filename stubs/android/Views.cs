@@ -81,6 +81,8 @@ namespace Android.Views
 
 	public enum MotionEventActions { Down = 0, Up = 1, Move = 2, PointerDown = 5, PointerUp = 6 }
 
+	public enum MeasureSpecMode { Unspecified = 0, Exactly = 1 << 30, AtMost = 2 << 30 }
+
 	public sealed class MotionEvent : Java.Lang.Object
 	{
 		readonly float[] xs, ys;
@@ -339,6 +341,14 @@ namespace Android.Views
 		public void Measure(int widthMeasureSpec, int heightMeasureSpec)
 		{
 			DoMeasure(widthMeasureSpec, heightMeasureSpec);
+		}
+
+		public static class MeasureSpec
+		{
+			public static int MakeMeasureSpec(int size, MeasureSpecMode mode)
+			{
+				return (size & 0x3fffffff) | (int)mode;
+			}
 		}
 
 		internal static int Resolve(int spec, int content)

@@ -243,14 +243,14 @@ namespace FragmentTest
 			
 		            // The dialog's field values are saved as the defaults only after a successful
 		            // sync, so a failed attempt does not overwrite the last working server and
-		            // sign-in details. These writes read the dialog's EditText fields from the
-		            // worker thread.
+		            // sign-in details. They are the values this sync was started with, read from
+		            // the dialog on the UI thread.
 		            ISharedPreferencesEditor prefEditor = PreferenceManager.GetDefaultSharedPreferences(this).Edit();
-		            prefEditor.PutString("pref_sync_default_server", accountText.Text);
-		            prefEditor.PutBoolean("pref_sync_default_authenticate", authCheckBox.Checked);
-		            prefEditor.PutString("pref_sync_default_scheme", schemeText.Text);
-		            prefEditor.PutString("pref_sync_default_user", userText.Text);
-		            prefEditor.PutString("pref_sync_default_pass", passwordText.Text);
+		            prefEditor.PutString("pref_sync_default_server", serverURL);
+		            prefEditor.PutBoolean("pref_sync_default_authenticate", bAuth);
+		            prefEditor.PutString("pref_sync_default_scheme", scheme);
+		            prefEditor.PutString("pref_sync_default_user", username);
+		            prefEditor.PutString("pref_sync_default_pass", password);
 		            prefEditor.Apply();
 
 					RunOnUiThread (() => {
@@ -652,15 +652,14 @@ namespace FragmentTest
 		    View mView;
 		    for (i = 0; i < listAdapter.Count; i++) {
 		        mView = listAdapter.GetView(i, null, listView);
-		        mView.Measure(desiredWidth, 0);
+		        mView.Measure(View.MeasureSpec.MakeMeasureSpec(desiredWidth, MeasureSpecMode.AtMost), 0);
 		        totalHeight += mView.MeasuredHeight;
 		    }
 
 		    ViewGroup.LayoutParams layoutParams = listView.LayoutParameters;
 		
-		    // With an empty adapter, Count - 1 is -1, so the height becomes minus one divider
-		    // height rather than zero.
-		    layoutParams.Height = totalHeight + (listView.DividerHeight * (listAdapter.Count - 1));
+		    // With an empty adapter there is no divider, so the height is zero.
+		    layoutParams.Height = totalHeight + (listView.DividerHeight * Math.Max(0, listAdapter.Count - 1));
 		    listView.LayoutParameters = layoutParams;
 		    listView.RequestLayout();
 		}

@@ -123,6 +123,7 @@ namespace FragmentTest
 		void InsertNow ()
 		{
 			var l = FindViewById<LinearLayout> (Resource.Id.insert_layout);
+			TableDataProvider prov = null;
 			try
 			{
 				zbase.dbfile db = null;
@@ -147,7 +148,7 @@ namespace FragmentTest
 					}
 				}
 
-				var prov = new TableDataProvider (this, db, table, null, null);
+				prov = new TableDataProvider (this, db, table, null, null);
 				var data = new object[prov.GetColumnCount ()];
 				var pos = 0;
 				// Values are collected by walking the layout's direct children in order, so
@@ -163,12 +164,12 @@ namespace FragmentTest
 					}
 					else if (v.GetType () == typeof(FrameLayout))
 					{
-						// An image editor keeps the chosen file path in its Tag; with no path the
-						// column is stored as null.
+						// An image editor keeps the chosen file path in its Tag; with no path, or
+						// a file that does not decode, the column is stored as null.
 						var imgPath = (string)v.Tag;
-						if (imgPath != null)
+						var soo = imgPath != null ? GridHelpers.ScaleImage (imgPath) : null;
+						if (soo != null)
 						{
-							var soo = GridHelpers.ScaleImage (imgPath);
 							var ms = new MemoryStream (soo.ByteCount);
 							soo.Compress (Bitmap.CompressFormat.Png, 80, ms);
 							data [pos++] = ms.ToArray ();
@@ -203,6 +204,10 @@ namespace FragmentTest
 			}
 			catch (System.Exception ee)
 			{
+				if (prov != null)
+				{
+					prov.Close ();
+				}
 				GridHelpers.AlertException (this, ee);
 			}
 

@@ -390,12 +390,14 @@ namespace FragmentTest
 							return zbase.adjust_string_for_scale__add_decimal(col, s);
 						}
 					// Unparseable text is shown as 0. The column subtype is used as the number
-					// format when it is valid; otherwise "R" keeps a round-trippable value.
+					// format when it is valid; otherwise "R" keeps a round-trippable value. Stored
+					// text is read and shown in the invariant culture, as decimals are, so the
+					// editor writes back the number it was shown.
 					case "real":
 						double real_val = 0;
 						try
 						{
-							real_val = double.Parse(s);
+							real_val = double.Parse(s, CultureInfo.InvariantCulture);
 						}
 						catch
 						{
@@ -403,11 +405,11 @@ namespace FragmentTest
 						}
 						if (zbase.is_valid_number_format(col.subtype))
 						{
-							return real_val.ToString(col.subtype);
+							return real_val.ToString(col.subtype, CultureInfo.InvariantCulture);
 						}
 						else
 						{
-							return real_val.ToString("R");
+							return real_val.ToString("R", CultureInfo.InvariantCulture);
 						}
 					default:
 						break;

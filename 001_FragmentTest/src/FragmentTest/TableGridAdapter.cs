@@ -406,10 +406,10 @@ namespace FragmentTest
 
         public override View GetView(int position, View convertView, ViewGroup parent)
         {
-            // After Close, this returns null.
+            // After Close, the row is handed back without reading the data provider.
             if (bStopRendering)
             {
-                return null;
+                return convertView ?? new TableGridViewRow(context, this);
             }
 
             View view = convertView;

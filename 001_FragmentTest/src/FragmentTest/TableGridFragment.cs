@@ -105,9 +105,12 @@ namespace FragmentTest
 							}
 						}
 					}).ContinueWith(token => {
+						if (token.IsFaulted && this.Activity != null) {
+							this.Activity.RunOnUiThread(() => GridHelpers.AlertException(this.Activity, token.Exception.InnerException));
+						}
 						// The continuation runs even when the lookup returned early, so tbl is
-						// checked again here.
-						if (this.tbl != null && !token.IsCanceled) {
+						// checked again here, and the fragment may have left its activity since.
+						if (this.tbl != null && !token.IsCanceled && this.Activity != null) {
 							Activity.RunOnUiThread(() => {
 								this.ResetTitle ();
 								var frame = contentView.FindViewById<Android.Widget.FrameLayout>(Resource.Id.tableGridViewFrame);
@@ -119,7 +122,10 @@ namespace FragmentTest
 								// reload never stacks two grids.
 								frame.RemoveAllViews();
 								frame.AddView(tgv);
-								tgv.Resume();
+								// A fragment paused meanwhile resumes the grid in OnResume.
+								if (!bSuspending) {
+									tgv.Resume();
+								}
 								
 								// The options menu may have been built before the grid existed;
 								// invalidating it rebuilds the menu for the loaded table.

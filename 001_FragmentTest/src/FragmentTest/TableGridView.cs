@@ -50,6 +50,7 @@ namespace FragmentTest
 		private Task _queryTask;
 		private CancellationToken _cancellationToken_requery;
 		private CancellationTokenSource _tokenSource_requery;
+		private EventHandler<zbase.event_args> _change_rows;
 
 		public TableGridView(Context context) : base(context) {
 			Initialize();
@@ -87,9 +88,9 @@ namespace FragmentTest
 
 			this.gestureDetector = new GestureDetector(new TableGridGestureListener(this));
 			// The handler fires for every table in every file, so it compares real names and
-			// ignores events for other tables; it also does nothing until an adapter exists,
-			// meaning before the first Resume.
-			zbase.event_change_rows += (object sender, zbase.event_args e) => {
+			// ignores events for other tables; it also does nothing until an adapter exists.
+			// Resume subscribes it and Suspend removes it.
+			_change_rows = (object sender, zbase.event_args e) => {
 				if(e.dbf.realname == dbfile.realname && tbl.realname == e.tbl.realname && tga != null) {
 					// Dataprovider will have already updated the table object we are using;
 					// we just need to reset the query and adapter.
@@ -118,7 +119,9 @@ namespace FragmentTest
 			mlv.SetMinimumHeight (25);
 			mlv.ChoiceMode = ChoiceMode.Single;
 			mlv.SetSelector (Resource.Color.highlight_color);
-			mlv.ItemLongClick += LongClick_Data;
+			if (!_statsMode) {
+				mlv.ItemLongClick += LongClick_Data;
+			}
 			mlv.Adapter = null; // detach the adapter
 			this._ll_gridParent.AddView (mlv, new LinearLayout.LayoutParams (ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
 		}
@@ -144,6 +147,7 @@ namespace FragmentTest
 		/// </summary>
 		public void Suspend() {
 			_tokenSource_requery.Cancel();
+			zbase.event_change_rows -= _change_rows;
 			if (this._dataPro != null) {
 				this._dataPro.event_need_to_redraw_data -= this.HandleRedrawData;
 				this._dataPro.event_columns_changed -= this.HandleColumnsChanged;
@@ -169,6 +173,7 @@ namespace FragmentTest
 			}
 			
 			this.AddEventHandlers ();
+			zbase.event_change_rows += _change_rows;
 
 			if (this.tga == null) {
 				this.tga = new TableGridAdapter ((Activity)this.Context, dbfile, _dataPro);
@@ -932,7 +937,7 @@ namespace FragmentTest
 		/// <summary>
 		/// Builds one argument per column, in provider column order, from the extras that
 		/// InsertActivity returns under each column's real name. Images are scaled and stored as
-		/// PNG bytes; a missing image is stored as null.
+		/// PNG bytes; a missing or undecodable image is stored as null.
 		/// </summary>
 		public void InsertRow(Intent data) {
 			if (this._dataPro == null) {
@@ -945,9 +950,11 @@ namespace FragmentTest
 					string file = data.GetStringExtra(col.realname);
 					if(file != null) { // check to see if not empty image
 						Bitmap bt = GridHelpers.ScaleImage(file);
-						using(MemoryStream ms = new MemoryStream (bt.ByteCount)) {
-							bt.Compress (Bitmap.CompressFormat.Png, 80, ms);
-							args[index] = ms.ToArray ();
+						if(bt != null) {
+							using(MemoryStream ms = new MemoryStream (bt.ByteCount)) {
+								bt.Compress (Bitmap.CompressFormat.Png, 80, ms);
+								args[index] = ms.ToArray ();
+							}
 						}
 					} else {
 						args[index] = null;
@@ -1198,13 +1205,16 @@ namespace FragmentTest
 						var iv = ((FrameLayout)input).FindViewById<ImageView>(Resource.Id.iv_edit_image);
 
 						// An image is saved only when the user picked a new one: with none picked
-						// the Tag is null and the cell is left unchanged.
+						// the Tag is null and the cell is left unchanged, as it is when the picked
+						// file does not decode.
 						var img2 = File.ReadAllBytes((string)input.Tag);
 						Bitmap actualBitmap = GridHelpers.ScaleImage((string)input.Tag);
-						using(MemoryStream ms = new MemoryStream ()) {
-							actualBitmap.Compress (Bitmap.CompressFormat.Png, 80, ms);
-							byte[] imageData = ms.ToArray ();
-							this._dataPro.UpdateCell (rowid, colIndex, imageData);
+						if(actualBitmap != null) {
+							using(MemoryStream ms = new MemoryStream ()) {
+								actualBitmap.Compress (Bitmap.CompressFormat.Png, 80, ms);
+								byte[] imageData = ms.ToArray ();
+								this._dataPro.UpdateCell (rowid, colIndex, imageData);
+							}
 						}
 					}
 					// A requery runs after the save so the grid shows the stored value, including

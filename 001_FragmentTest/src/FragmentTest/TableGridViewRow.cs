@@ -305,7 +305,7 @@ namespace FragmentTest
 			{
 				_visibleContent.RemoveViews (bounds.lowerIndexOfViewsToRemoveFromRight, _visibleContent.ChildCount - bounds.lowerIndexOfViewsToRemoveFromRight);
 			}
-			else if (bounds.countOfViewsToRemoveFromLeft > 0)
+			if (bounds.countOfViewsToRemoveFromLeft > 0)
 			{
 				_visibleContent.RemoveViews (0, bounds.countOfViewsToRemoveFromLeft);
 			}

@@ -22,7 +22,7 @@ namespace FragmentTest
 			Android.Net.ConnectivityManager connManager = (Android.Net.ConnectivityManager)con.GetSystemService (Context.ConnectivityService);
 
 			Android.Net.NetworkInfo wifi = connManager.GetNetworkInfo (Android.Net.ConnectivityType.Wifi);
-			return wifi.IsConnected;
+			return wifi != null && wifi.IsConnected;
 		}
 
 		public class DbFileWrapper : Java.Lang.Object

@@ -110,6 +110,9 @@ namespace z_sqlite3
         internal static extern int sqlite3_exec(IntPtr db, byte[] sql, IntPtr callback, IntPtr arg, out IntPtr errMsg);
 
         [DllImport(SQLITE_DLL, CallingConvention = CallingConvention.Cdecl)]
+        internal static extern void sqlite3_free(IntPtr p);
+
+        [DllImport(SQLITE_DLL, CallingConvention = CallingConvention.Cdecl)]
         internal static extern int sqlite3_blob_open(IntPtr db, byte[] sdb, byte[] table, byte[] col, long rowid, int flags, out IntPtr blob);
 
         [DllImport(SQLITE_DLL, CallingConvention = CallingConvention.Cdecl)]

@@ -210,7 +210,9 @@ namespace z_sqlite3
             var rc = c.sqlite3_open_v2(utils.to_utf8(new System.Text.UTF8Encoding(), filename), out db, flags, IntPtr.Zero);
             if (rc != c.SQLITE_OK)
             {
-                // No errmsg here, because the native handle may not be usable after a failed open.
+                // No errmsg here, because the native handle may not be usable after a failed open;
+                // it is still allocated, so it is closed.
+                c.sqlite3_close(db);
                 throw new sqlite3_exception(rc);
             }
             return new sqlite3(db);
@@ -286,6 +288,11 @@ namespace z_sqlite3
         public sqlite3_backup backup_init(string SourceDBName, sqlite3 destDB, string DestDBName)
         {
             var b = c.sqlite3_backup_init(destDB._db, utils.to_utf8(_utf8, DestDBName), _db, utils.to_utf8(_utf8, SourceDBName));
+            if (b == IntPtr.Zero)
+            {
+                // A failed init returns no handle and leaves its error in the destination connection.
+                throw new sqlite3_exception(c.SQLITE_ERROR, destDB.errmsg());
+            }
             return new sqlite3_backup(b);
         }
 
@@ -376,6 +383,7 @@ namespace z_sqlite3
             IntPtr errMsg = IntPtr.Zero;
 
             var rc = c.sqlite3_exec(_db, utils.to_utf8(_utf8, sql), IntPtr.Zero, IntPtr.Zero, out errMsg);
+            c.sqlite3_free(errMsg);
 
             if (rc != c.SQLITE_OK)
             {
@@ -393,6 +401,7 @@ namespace z_sqlite3
             {
                 IntPtr errMsg = IntPtr.Zero;
                 var rc = c.sqlite3_exec(_db, buf, IntPtr.Zero, IntPtr.Zero, out errMsg);
+                c.sqlite3_free(errMsg);
                 if (rc == c.SQLITE_OK)
                 {
                     break;
@@ -561,9 +570,10 @@ namespace z_sqlite3
             if (_blob != IntPtr.Zero)
             {
                 var rc = c.sqlite3_blob_close(_blob);
-                check_ok(rc);
-                // As with the connection, the handle is cleared only after the close succeeds.
+                // Unlike the connection, the handle is cleared even when the close fails, because
+                // sqlite3_blob_close frees it either way.
                 _blob = IntPtr.Zero;
+                check_ok(rc);
             }
         }
 	}

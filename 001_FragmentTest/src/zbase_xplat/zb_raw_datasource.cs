@@ -322,8 +322,8 @@ namespace zbase_xplat
         }
 
         /// <summary>
-        /// The row is removed from _rowids even if the delete failed and showed an alert, so the
-        /// grid can then hide a record that still exists.
+        /// The row is removed from _rowids only when the delete succeeded; a failure shows an
+        /// alert and keeps the row in the grid.
         /// </summary>
         public void delete(int row)
         {
@@ -333,14 +333,14 @@ namespace zbase_xplat
                 try
                 {
                     zbase.delete_record(_db, _tbl, rowid);
+                    // remove the deleted record from rowids
+                    _rowids.RemoveAt(row);
                 }
                 catch (Exception ex)
                 {
                     AlertError("Delete failed", ex.ToString());
                 }
             }, 60000);
-            // remove the deleted record from rowids
-            _rowids.RemoveAt(row);   
         }
 
         /// <summary>
