@@ -161,6 +161,7 @@ namespace z_sqlite3
         {
             private func _f;
             private c.callback_function _cb;
+            internal GCHandle _gch;
 
             public func_wrapper(sqlite3 db, string name, int num_args, func f)
             {
@@ -169,9 +170,13 @@ namespace z_sqlite3
                 _cb = func_bridge;
                 _f = f;
                 // The handle is passed as user data so the static bridge can find this wrapper. It
-                // is never freed, so the wrapper stays reachable even without the list entry.
-                GCHandle gch = GCHandle.Alloc(this);
-                int rc = c.sqlite3_create_function_v2(db._db, utils.to_utf8(db._utf8, name), num_args, c.SQLITE_UTF8, (IntPtr)gch, _cb, null, null, null);
+                // is freed when the registration fails or the connection closes.
+                _gch = GCHandle.Alloc(this);
+                int rc = c.sqlite3_create_function_v2(db._db, utils.to_utf8(db._utf8, name), num_args, c.SQLITE_UTF8, (IntPtr)_gch, _cb, null, null, null);
+                if (rc != c.SQLITE_OK)
+                {
+                    _gch.Free();
+                }
                 db.check_ok(rc);
             }
 
@@ -457,6 +462,11 @@ namespace z_sqlite3
                 // The handle is cleared only after a successful close, so a failed close leaves it
                 // set and a later Dispose tries again.
                 _db = IntPtr.Zero;
+                foreach (func_wrapper f in _functions)
+                {
+                    f._gch.Free();
+                }
+                _functions.Clear();
             }
         }
 

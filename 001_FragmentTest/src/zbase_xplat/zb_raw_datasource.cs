@@ -216,6 +216,7 @@ namespace zbase_xplat
 	            if (null==value) 
 	            {
 	                _where = null;
+	                zbase.store_table_filter(_db, _tbl, null);
 	            }
                 else
                 {
@@ -376,8 +377,8 @@ namespace zbase_xplat
         }
 
         /// <summary>
-        /// The result is never set to true, so every update overload returns false whatever
-        /// happens. Failures are shown through AlertError instead.
+        /// Each update overload returns true once the UPDATE changed the row. Failures are shown
+        /// through AlertError and return false.
         /// </summary>
         public bool update(zbase.col col, long rowid, bool b)
         {
@@ -402,6 +403,7 @@ namespace zbase_xplat
 
                     if (verify_update_really_happened())
                     {
+                        result = true;
                     }
                 }
                 catch (Exception ex)
@@ -434,6 +436,7 @@ namespace zbase_xplat
 
                     if (verify_update_really_happened())
                     {
+                        result = true;
                     }
                 }
                 catch (Exception ex)
@@ -483,6 +486,7 @@ namespace zbase_xplat
                     }
                     if (verify_update_really_happened())
                     {
+                        result = true;
                     }
                 }
                 catch (Exception ex)
