@@ -698,11 +698,11 @@ namespace FragmentTest
 					ListView tableList = new ListView	(this);
 
 					using (var db = zbase_xplat.zbase.open (zbase_xplat.zbase.get_path_for(dbf.realname))) {
-					    	var adapterForGridView = new ArrayAdapter<zBaseUtils.TblWrapper> (this, Resource.Layout.drawer_list_tbl_row, Android.Resource.Id.Text1, zBaseUtils.TblWrapper.WrapList (zbase_xplat.zbase.list_tables (db)));
-				    	tableList.Adapter = adapterForGridView;
+					    	var tableListAdapter = new ArrayAdapter<zBaseUtils.TblWrapper> (this, Resource.Layout.drawer_list_tbl_row, Android.Resource.Id.Text1, zBaseUtils.TblWrapper.WrapList (zbase_xplat.zbase.list_tables (db)));
+				    	tableList.Adapter = tableListAdapter;
 				
 					    tableList.ItemClick += (sender, e) => {
-							var tbl = ((zBaseUtils.TblWrapper)adapterForGridView.GetItem(e.Position))._tbl;
+							var tbl = ((zBaseUtils.TblWrapper)tableListAdapter.GetItem(e.Position))._tbl;
 							
 							LoadNewTableFragment(dbf, tbl, null, null);
 					    };

@@ -30,30 +30,30 @@ namespace FragmentTest {
 			var pref_sync_default_server = (EditTextPreference)PreferenceScreen.FindPreference("pref_sync_default_server");
 			// "0" is the default meaning unset and is shown as "Not set", so a value of "0"
 			// entered by the user looks unset too.
-			var dbldefault_server = PreferenceScreen.SharedPreferences.GetString("pref_sync_default_server", "0");
-			if (dbldefault_server=="0") {
+			var default_server = PreferenceScreen.SharedPreferences.GetString("pref_sync_default_server", "0");
+			if (default_server=="0") {
 				pref_sync_default_server.Summary="Not set";
 			}
 			else {
-				pref_sync_default_server.Summary = dbldefault_server;
+				pref_sync_default_server.Summary = default_server;
 			}
 
 			var pref_sync_default_user = (EditTextPreference)PreferenceScreen.FindPreference("pref_sync_default_user");
-			var dbldefault_user = PreferenceScreen.SharedPreferences.GetString("pref_sync_default_user", "0");
-			if (dbldefault_user=="0") {
+			var default_user = PreferenceScreen.SharedPreferences.GetString("pref_sync_default_user", "0");
+			if (default_user=="0") {
 				pref_sync_default_user.Summary="Not set";
 			}
 			else {
-				pref_sync_default_user.Summary = dbldefault_user;
+				pref_sync_default_user.Summary = default_user;
 			}
 
 			var pref_sync_default_scheme = (EditTextPreference)PreferenceScreen.FindPreference("pref_sync_default_scheme");
-			var dbldefault_scheme = PreferenceScreen.SharedPreferences.GetString("pref_sync_default_scheme", "0");
-			if (dbldefault_scheme=="0") {
+			var default_scheme = PreferenceScreen.SharedPreferences.GetString("pref_sync_default_scheme", "0");
+			if (default_scheme=="0") {
 				pref_sync_default_scheme.Summary = "Not set";
 			}
 			else {
-				pref_sync_default_scheme.Summary = dbldefault_scheme;
+				pref_sync_default_scheme.Summary = default_scheme;
 			}
 		}
 

@@ -104,13 +104,13 @@ namespace FragmentTest
 								this._otherTableForAssoc = GridHelpers.find_tbl (db, otherTblRealName);
 							}
 						}
-					}).ContinueWith(token => {
-						if (token.IsFaulted && this.Activity != null) {
-							this.Activity.RunOnUiThread(() => GridHelpers.AlertException(this.Activity, token.Exception.InnerException));
+					}).ContinueWith(task => {
+						if (task.IsFaulted && this.Activity != null) {
+							this.Activity.RunOnUiThread(() => GridHelpers.AlertException(this.Activity, task.Exception.InnerException));
 						}
 						// The continuation runs even when the lookup returned early, so tbl is
 						// checked again here, and the fragment may have left its activity since.
-						if (this.tbl != null && !token.IsCanceled && this.Activity != null) {
+						if (this.tbl != null && !task.IsCanceled && this.Activity != null) {
 							Activity.RunOnUiThread(() => {
 								this.ResetTitle ();
 								var frame = contentView.FindViewById<Android.Widget.FrameLayout>(Resource.Id.tableGridViewFrame);

@@ -44,9 +44,9 @@ namespace FragmentTest
 				List<DbFileWrapper> myList = new List<DbFileWrapper> ();
 				if (otherList != null)
 				{
-					foreach (var tbl in otherList)
+					foreach (var dbfile in otherList)
 					{
-						myList.Add (new DbFileWrapper (tbl));
+						myList.Add (new DbFileWrapper (dbfile));
 					}
 				}
 				return myList;

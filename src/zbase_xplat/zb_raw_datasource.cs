@@ -69,14 +69,14 @@ namespace zbase_xplat
 
             open();
 
-            string query = zbase.fetch_table_sort(_db,_tbl);
+            string sort = zbase.fetch_table_sort(_db,_tbl);
             // A stored sort is a one-character direction prefix followed by the column realname,
             // e.g. "-price" means price descending. Strings of length 0 or 1 fall back to the
             // default.
-            if (null != query && query.Length > 1) 
+            if (null != sort && sort.Length > 1) 
 		    {
-		        _sort_descending = '-' == query[0];
-		        _sort_col = index_of(query.Substring(1));
+		        _sort_descending = '-' == sort[0];
+		        _sort_col = index_of(sort.Substring(1));
 		        if (_sort_col < 0) 
 		        {
 		            _sort_col = 0;
