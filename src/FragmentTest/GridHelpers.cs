@@ -24,26 +24,26 @@ namespace FragmentTest
 
 		public static void AlertException (Context context, z_sqlite3.sqlite3_exception ex)
 		{
-			var builder2 = new Android.App.AlertDialog.Builder (context);
-			builder2.SetMessage (ex.errmsg);
-			builder2.SetTitle ("Exception");
-			builder2.Show ();
+			var builder = new Android.App.AlertDialog.Builder (context);
+			builder.SetMessage (ex.errmsg);
+			builder.SetTitle ("Exception");
+			builder.Show ();
 		}
 
 		public static void AlertException (Context context, Lanvadex.LanvadexException ex)
 		{
-			var builder2 = new Android.App.AlertDialog.Builder (context);
-			builder2.SetMessage (ex.ErrorCode + ": " + ex.ErrorString);
-			builder2.SetTitle ("Exception");
-			builder2.Show ();
+			var builder = new Android.App.AlertDialog.Builder (context);
+			builder.SetMessage (ex.ErrorCode + ": " + ex.ErrorString);
+			builder.SetTitle ("Exception");
+			builder.Show ();
 		}
 
 		public static void AlertException (Context context, Exception ex)
 		{
-			var builder2 = new Android.App.AlertDialog.Builder (context);
-			builder2.SetMessage (ex.Message);
-			builder2.SetTitle ("Exception");
-			builder2.Show ();
+			var builder = new Android.App.AlertDialog.Builder (context);
+			builder.SetMessage (ex.Message);
+			builder.SetTitle ("Exception");
+			builder.Show ();
 		}
 
 		public static void verify_where (z_sqlite3.sqlite3 db, zbase_xplat.zbase.tbl tbl, string w)

@@ -167,11 +167,11 @@ namespace FragmentTest
 						// An image editor keeps the chosen file path in its Tag; with no path, or
 						// a file that does not decode, the column is stored as null.
 						var imgPath = (string)v.Tag;
-						var soo = imgPath != null ? GridHelpers.ScaleImage (imgPath) : null;
-						if (soo != null)
+						var bitmap = imgPath != null ? GridHelpers.ScaleImage (imgPath) : null;
+						if (bitmap != null)
 						{
-							var ms = new MemoryStream (soo.ByteCount);
-							soo.Compress (Bitmap.CompressFormat.Png, 80, ms);
+							var ms = new MemoryStream (bitmap.ByteCount);
+							bitmap.Compress (Bitmap.CompressFormat.Png, 80, ms);
 							data [pos++] = ms.ToArray ();
 						}
 						else

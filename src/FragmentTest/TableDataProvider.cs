@@ -27,7 +27,7 @@ namespace FragmentTest
 	public class TableDataProvider
 	{
 		private zb_raw_datasource _raw = null;
-		private Dictionary<string, string> _fes = new Dictionary<string, string>();
+		private Dictionary<string, string> _field_encryption_passwords = new Dictionary<string, string>();
 
 		public TableDataProvider(Activity context, zbase.dbfile dbfile, zbase.tbl tbl, zbase.tbl assoc_tbl_to, byte[] assoc_id_to)
 		{

@@ -396,7 +396,7 @@ namespace z_sqlite3
             }
         }
 
-        public void tx_immediate(System.Action foo, int timeout_ms = 60000)
+        public void tx_immediate(System.Action action, int timeout_ms = 60000)
         {
             byte[] buf = utils.to_utf8(_utf8, "BEGIN IMMEDIATE TRANSACTION;");
 
@@ -436,7 +436,7 @@ namespace z_sqlite3
             // is rethrown. A failure of the rollback itself is ignored.
             try
             {
-                foo();
+                action();
                 exec("COMMIT TRANSACTION;");
             }
             catch (Exception e)

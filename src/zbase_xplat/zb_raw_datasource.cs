@@ -40,7 +40,7 @@ namespace zbase_xplat
         /// Field encryption passwords keyed by column realname. A column with no entry gets a null
         /// password.
         /// </summary>
-        private Dictionary<string, string> _fes = new Dictionary<string, string>();
+        private Dictionary<string, string> _field_encryption_passwords = new Dictionary<string, string>();
 
         /// <summary>
         /// Rowids in display order. A grid row index is a position in this list, not a rowid.
@@ -108,9 +108,9 @@ namespace zbase_xplat
 
         public string get_field_encryption_password(zbase.col c)
         {
-            if (_fes.ContainsKey(c.realname))
+            if (_field_encryption_passwords.ContainsKey(c.realname))
             {
-                return _fes[c.realname];
+                return _field_encryption_passwords[c.realname];
             }
             return null;
         }
