@@ -420,8 +420,7 @@ namespace FragmentTest
 		        .SetTitle(Resource.String.okButton)
 		        .SetView(view)
 		        .SetPositiveButton(Resource.String.okButton,
-		                                (EventHandler < DialogClickEventArgs > )
-		                                ((sender, e) => {
+		                                (sender, e) => {
 		            // The OK handler reads every field directly. Each field is assigned only when
 		            // its layout root is found, so a layout without one of these roots leaves a
 		            // null field here.
@@ -429,10 +428,10 @@ namespace FragmentTest
 		                PerformSync(accountText.Text, dbFileText.Text, authCheckBox.Checked, schemeText.Text, userText.Text, passwordText.Text);
 		            else
 		                GridHelpers.AlertMessage(this, "Missing Database Name", "Please provide a name for the DBFile.");
-				}))
-		        .SetNegativeButton(Android.Resource.String.Cancel, (EventHandler < DialogClickEventArgs > )
-		                                ((sender, e) => {
-		    	})).Create();
+				})
+		        .SetNegativeButton(Android.Resource.String.Cancel,
+		                                (sender, e) => {
+		    	}).Create();
 		    dlg.SetCanceledOnTouchOutside(false);
 			// passwordText is used before the null check just below it, so this line assumes the
 			// password row is present in the layout.
@@ -577,8 +576,8 @@ namespace FragmentTest
 			new AlertDialog.Builder(this)
 				.SetTitle(Resource.String.delete)
 				.SetMessage(Resource.String.deleteSure)
-				.SetNegativeButton(Android.Resource.String.Cancel, (EventHandler<DialogClickEventArgs>)((sender,e) => { }))
-				.SetPositiveButton(Resource.String.delete, (EventHandler<DialogClickEventArgs>)((sender,e) => {
+				.SetNegativeButton(Android.Resource.String.Cancel, (sender,e) => { })
+				.SetPositiveButton(Resource.String.delete, (sender,e) => {
 					ISharedPreferences prefs = GetSharedPreferences(string.Format ("{0}_{1}", zbase_xplat.zbase.account, PREFS), 0);
 					string tempLastOpenedDB = prefs.GetString(DBFILE_KEY, null);
 					
@@ -591,7 +590,7 @@ namespace FragmentTest
 					zbase_xplat.zbase.delete_dbfile(dbf.realname);
 		
 					LoadDBFilesList();
-				})).Show();
+				}).Show();
 		}
 
 		

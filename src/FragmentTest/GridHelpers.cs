@@ -130,8 +130,8 @@ namespace FragmentTest
 				return b;
 			}
 
-			float actualWidth = (float)b.Width / desiredWidth;
-			float actualHeight = (float)b.Height / desiredHeight;
+			float actualWidth = b.Width / desiredWidth;
+			float actualHeight = b.Height / desiredHeight;
 			if (actualWidth > 1.0f ||
 			actualHeight > 1.0f)
 			{

@@ -64,8 +64,7 @@ namespace FragmentTest
 				l2.AddView (ct);
 							
 				var ct2 = new TextView (this);
-				var tempObj = SimpleJson.SimpleJson.DeserializeObject (col.defin);
-				SimpleJson.JsonObject mainObject = (SimpleJson.JsonObject)tempObj;
+				SimpleJson.JsonObject mainObject = (SimpleJson.JsonObject)SimpleJson.SimpleJson.DeserializeObject (col.defin);
 				// The column definition is JSON whose "type" object carries a "name"; a definition
 				// without it makes this line throw and stops the screen from being built.
 				ct2.Text = String.Format ("{0}", ((SimpleJson.JsonObject)mainObject ["type"]) ["name"]);

@@ -44,10 +44,9 @@ namespace FragmentTest
         {
             this.context = context;
 
-            Resources resources = context.Resources;
             _dataPro = dataPro;
 
-            mPadding = (int)TypedValue.ApplyDimension(ComplexUnitType.Dip, 5, resources.DisplayMetrics);
+            mPadding = (int)TypedValue.ApplyDimension(ComplexUnitType.Dip, 5, context.Resources.DisplayMetrics);
         }
         public override bool HasStableIds
         {
@@ -189,8 +188,8 @@ namespace FragmentTest
             {
                 // The ratios are rounded, not floored. For example, a 1000×500 image into 200×200
                 // gives max(3, 5) = 5.
-                int hRatio = (int)System.Math.Round((double)height / (double)reqHeight);
-                int wRatio = (int)System.Math.Round((double)width / (double)reqWidth);
+                int hRatio = (int)System.Math.Round((double)height / reqHeight);
+                int wRatio = (int)System.Math.Round((double)width / reqWidth);
 
                 inSampleSize = hRatio > wRatio ? hRatio : wRatio;
             }

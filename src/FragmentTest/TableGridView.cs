@@ -100,10 +100,9 @@ namespace FragmentTest
 				}
 			};
 
-			Android.Content.Res.Resources resources = this.Resources;
 			// Converts 5 dip to pixels for the current density, e.g. 10 px on a screen with
 			// density 2.0. This one value pads header text and sort arrows.
-			this.padding = (int)TypedValue.ApplyDimension (ComplexUnitType.Dip, 5, resources.DisplayMetrics);
+			this.padding = (int)TypedValue.ApplyDimension (ComplexUnitType.Dip, 5, this.Resources.DisplayMetrics);
 
 		 	this._ll_gridParent = (LinearLayout)this.FindViewById(Resource.Id.ll_TableGridViewContainer);
 			CreateListViewControl();
@@ -785,14 +784,13 @@ namespace FragmentTest
 		private TableGridViewRow GetClickedRow (MotionEvent e)
 		{
 			TableGridViewRow selected = null;
-			int end = -1;
 			for (int i = 0; i < this.mlv.ChildCount; i++) {
 				View theChild = this.mlv.GetChildAt (i);
 				if (theChild.GetType () == typeof(TableGridViewRow) && this.headerViews.Count > 0) {
-					float end2 = theChild.GetY () + this.headerViews [0].Height;
-					if (e.GetY () < end2) {
+					float rowTop = theChild.GetY () + this.headerViews [0].Height;
+					if (e.GetY () < rowTop) {
 						break;
-					} else if (e.GetY () >= end2 && e.GetY () <= end2 + theChild.Height) {
+					} else if (e.GetY () >= rowTop && e.GetY () <= rowTop + theChild.Height) {
 						selected = (TableGridViewRow)theChild;
 						break;
 					}
@@ -826,7 +824,7 @@ namespace FragmentTest
 				LinearLayout _selected = this.GetClickedRow (e);
 				int selCol = this.GetClickedColumn (e.GetX ());
 				if (_selected != null && selCol >= 0) {
-					this.DoubleTapInGridRow ((LinearLayout)_selected, selCol);
+					this.DoubleTapInGridRow (_selected, selCol);
 				}
 			}
 			return true;
@@ -915,7 +913,7 @@ namespace FragmentTest
 			}
 			this.tga.setCurrentResizingColumn(position);
 			this.Post(delegate {
-				((BaseAdapter)this.tga).NotifyDataSetChanged(); // redrawing the sorter took too long.
+				this.tga.NotifyDataSetChanged(); // redrawing the sorter took too long.
 			});
 		}
 		
@@ -1207,7 +1205,6 @@ namespace FragmentTest
 						// An image is saved only when the user picked a new one: with none picked
 						// the Tag is null and the cell is left unchanged, as it is when the picked
 						// file does not decode.
-						var img2 = File.ReadAllBytes((string)input.Tag);
 						Bitmap actualBitmap = GridHelpers.ScaleImage((string)input.Tag);
 						if(actualBitmap != null) {
 							using(MemoryStream ms = new MemoryStream ()) {

@@ -13,8 +13,7 @@ namespace FragmentTest
 		public static bool SyncOnWifiOnly (Context con)
 		{
 			ISharedPreferences prefs = Android.Preferences.PreferenceManager.GetDefaultSharedPreferences (con);
-			bool bWifiOnly = prefs.GetBoolean ("pref_sync_only_on_wifi", false);
-			return bWifiOnly;
+			return prefs.GetBoolean ("pref_sync_only_on_wifi", false);
 		}
 
 		public static bool IsWifiConnected (Context con)

@@ -112,7 +112,7 @@ namespace Lanvadex
 				int count = enc.GetByteCount(sourceText) + 1;
 				result = new byte[count];
 				count = enc.GetBytes(sourceText, 0, sourceText.Length, result, 0);
-				result[count] = (byte) 0;
+				result[count] = 0;
 				return result;
 			}
 
