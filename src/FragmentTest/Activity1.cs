@@ -190,7 +190,7 @@ namespace FragmentTest
 			// The preferences file name includes the account, so each account remembers its own
 			// last table. The same name is built in loadInitialFragments, DeleteDB and
 			// DisplayDBFiles, and all four must stay identical.
-			ISharedPreferencesEditor editor = GetSharedPreferences(string.Format ("{0}_{1}", zbase_xplat.zbase.account, PREFS), 0).Edit ();
+			ISharedPreferencesEditor editor = GetSharedPreferences(string.Format ("{0}_{1}", zbase_xplat.zbase.account, PREFS), FileCreationMode.Private).Edit ();
 				editor.PutString(DBFILE_KEY, dbfile.realname);
 				editor.PutString(TABLE_KEY, table.realname);
 				editor.Apply();
@@ -473,7 +473,7 @@ namespace FragmentTest
 			SwitchToEmptyFragment ();
 		
 			// If we go to sleep while a table was in the stats view rather than the grid view, then this would be wrong, but that doesn't matter much yet since the View only shows a descriptive string right now and the Edit does nothing
-			ISharedPreferences prefs = GetSharedPreferences(string.Format ("{0}_{1}", zbase_xplat.zbase.account, PREFS), 0);
+			ISharedPreferences prefs = GetSharedPreferences(string.Format ("{0}_{1}", zbase_xplat.zbase.account, PREFS), FileCreationMode.Private);
 			
 			// The table key is read only when a database was saved, since the two are always
 			// written and removed together.
@@ -578,7 +578,7 @@ namespace FragmentTest
 				.SetMessage(Resource.String.deleteSure)
 				.SetNegativeButton(Android.Resource.String.Cancel, (sender,e) => { })
 				.SetPositiveButton(Resource.String.delete, (sender,e) => {
-					ISharedPreferences prefs = GetSharedPreferences(string.Format ("{0}_{1}", zbase_xplat.zbase.account, PREFS), 0);
+					ISharedPreferences prefs = GetSharedPreferences(string.Format ("{0}_{1}", zbase_xplat.zbase.account, PREFS), FileCreationMode.Private);
 					string tempLastOpenedDB = prefs.GetString(DBFILE_KEY, null);
 					
 					// When the database being deleted holds the remembered table, the view returns
@@ -707,7 +707,7 @@ namespace FragmentTest
 					    };
 					}
 
-					mDrawerContents.AddView(tableList, new ViewGroup.LayoutParams (-1, -2));
+					mDrawerContents.AddView(tableList, new ViewGroup.LayoutParams (ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent));
 					tableList.RequestLayout();
 					setListViewHeightBasedOnChildren(tableList);
 				}
@@ -745,7 +745,7 @@ namespace FragmentTest
 				// looking for it, and the drawer opens so the user can pick another table.
 				if (!foundLastTable)
 				{
-		            ISharedPreferencesEditor prefEditor = GetSharedPreferences(string.Format ("{0}_{1}", zbase_xplat.zbase.account, PREFS), 0).Edit();
+		            ISharedPreferencesEditor prefEditor = GetSharedPreferences(string.Format ("{0}_{1}", zbase_xplat.zbase.account, PREFS), FileCreationMode.Private).Edit();
 		            prefEditor.Remove(DBFILE_KEY);
 		            prefEditor.Remove(TABLE_KEY);
 		            prefEditor.Apply();
