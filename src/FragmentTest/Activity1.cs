@@ -651,7 +651,7 @@ namespace FragmentTest
 		    View mView;
 		    for (i = 0; i < listAdapter.Count; i++) {
 		        mView = listAdapter.GetView(i, null, listView);
-		        mView.Measure(View.MeasureSpec.MakeMeasureSpec(desiredWidth, MeasureSpecMode.AtMost), 0);
+		        mView.Measure(View.MeasureSpec.MakeMeasureSpec(desiredWidth, MeasureSpecMode.AtMost), (int)MeasureSpecMode.Unspecified);
 		        totalHeight += mView.MeasuredHeight;
 		    }
 
